@@ -1,0 +1,52 @@
+using Garsalix.Net.NCollector.Core;
+using Caliburn.Micro;
+using NCollectorStudio.ProjectSchema.v01;
+
+namespace NCollector.Model
+{
+    /// <summary>
+    /// One start URL of a project, with its authentication settings.
+    /// </summary>
+    public class ProjectUrlModel : PropertyChangedBase
+    {
+        public ProjectUrlModel(string url)
+        {
+            _url = url;
+        }
+        private string _url;
+        public string Url
+        {
+            get { return _url; }
+            set
+            {
+                _url = value;
+                NotifyOfPropertyChange(() => Url);
+            }
+        }
+
+        private AuthenticationType _authenticationMode;
+        /// <summary>
+        /// This setter sends no change notice, so bound views do not refresh when it is set in
+        /// code.
+        /// </summary>
+        public AuthenticationType AuthenticationMode
+        {
+            get { return _authenticationMode; }
+            set { _authenticationMode = value; }
+        }
+
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string CookieString { get; set; }
+        private bool _isSelected;
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                _isSelected = value;
+                NotifyOfPropertyChange(() => IsSelected);
+            }
+        }
+    }
+}

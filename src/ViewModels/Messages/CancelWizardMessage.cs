@@ -1,0 +1,7 @@
+namespace NCollector.ViewModels.Messages {
+    public class CancelWizardMessage {
+        public CancelWizardMessage() {
+            
+        }
+    }
+}

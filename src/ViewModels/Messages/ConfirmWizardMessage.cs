@@ -1,0 +1,7 @@
+namespace NCollector.ViewModels.Messages {
+    public class ConfirmWizardMessage {
+        public ConfirmWizardMessage() {
+            
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace NCollector.ViewModels.Messages
+{
+    public class GoBackMessage
+    {
+        public GoBackMessage()
+        {            
+        }
+    }
+}

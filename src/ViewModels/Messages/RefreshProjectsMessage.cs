@@ -1,0 +1,9 @@
+namespace NCollector.ViewModels.Messages {
+    public class RefreshProjectsMessage {
+        public string ProjectFileToSelect { get; set; }
+
+        public RefreshProjectsMessage(string projectFolderToSelect) {
+            ProjectFileToSelect = projectFolderToSelect;
+        }
+    }
+}

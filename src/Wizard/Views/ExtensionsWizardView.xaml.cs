@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace NCollector.Wizard.Views
+{
+    /// <summary>
+    /// Interaction logic for ExtensionsWizardView.xaml
+    /// </summary>
+    public partial class ExtensionsWizardView : UserControl
+    {
+        public ExtensionsWizardView()
+        {
+            // Loads the XAML and assigns the named fields, such as PhotosCheckBox, that the view
+            // declares.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NCollector.Wizard.Views
+{
+    /// <summary>
+    /// Interaction logic for SearchWizardView.xaml
+    /// </summary>
+    public partial class SearchWizardView : UserControl
+    {
+        public SearchWizardView()
+        {
+            InitializeComponent();
+            // Focus waits for Loaded, because SearchPhrase cannot take focus before it is shown.
+            Loaded += (sender, args) => SearchPhrase.Focus();
+        }
+
+    }
+}
