@@ -1,5 +1,3 @@
-using Garsalix.Net.Download;
-using Garsalix.Wpf;
 using NCollector.Model;
 namespace NCollector.DesignTime
 {

@@ -1142,7 +1142,7 @@ namespace NCollector.Model
                 foreach (var url in model.Urls)
                 {
                     // Addresses with any other authentication mode are not written.
-                    if (url.AuthenticationMode == AuthenticationType.None)
+                    if (url.AuthenticationMode == AuthenticationType.NoAuthentication)
                     {
                         projectSchema.AddUrl(url.Url);
                     }

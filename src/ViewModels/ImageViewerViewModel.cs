@@ -3,15 +3,12 @@ using System.Windows.Input;
 using System.IO;
 using NCollector.ViewModels.Interfaces;
 using Caliburn.Micro;
-using NCollector.Dictionary;
 using NCollectorStudio.Repository.Core;
 using NCollector.Model;
 using Garsalix.Utils.Interfaces;
 using Garsalix.Utils;
 using NCollectorStudio.Repository;
 using NCollectorStudio.ProjectSchema;
-using NCollectorStudio.Repository.Session;
-using NCollector.Model.Util;
 using System.Windows;
 
 namespace NCollector.ViewModels

@@ -1,9 +1,8 @@
 using System;
 using System.IO;
 using System.Windows;
-using Calluna.Net.NCollector.Converters.Classes;
-using Calluna.Utils;
-using Calluna.Utils.Interfaces;
+using Garsalix.Utils;
+using Garsalix.Utils.Interfaces;
 using Caliburn.Micro;
 using NCollector.Extensions;
 using NCollector.License;

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Calluna.Net.NCollector.ConfigurationRepository;
-using Calluna.Utils;
-using Calluna.Utils.Interfaces;
+using Garsalix.Net.NCollector.ConfigurationRepository;
+using Garsalix.Utils;
+using Garsalix.Utils.Interfaces;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using NCollector.Extensions;
@@ -245,6 +245,6 @@ namespace NCollector.ViewModels
 
         #endregion
 
-        private static ILog Log = Calluna.Utils.Log.For(typeof (MainViewModel));
+        private static ILog Log = Garsalix.Utils.Log.For(typeof (MainViewModel));
     }
 }

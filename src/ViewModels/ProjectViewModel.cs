@@ -540,6 +540,8 @@ namespace NCollector.ViewModels
 				NotifyOfPropertyChange(() => ProjectExists);
 				NotifyOfPropertyChange(() => IsOfflineBrowseProject);
 				NotifyOfPropertyChange(() => UrlsFormatted);
+				NotifyOfPropertyChange(() => DomainRestrictionsFormatted);
+				NotifyOfPropertyChange(() => ExtensionsFormatted);
 				NotifyOfPropertyChange(() => ProjectType);
 				NotifyOfPropertyChange(() => KeywordsFormatted);
 				NotifyOfPropertyChange(() => FiltersFormatted);

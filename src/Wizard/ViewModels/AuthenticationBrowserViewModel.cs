@@ -3,7 +3,6 @@ using System.Windows;
 using NCollector.ViewModels.Messages;
 using Caliburn.Micro;
 using NCollector.Model;
-using NCollector.Utility;
 using NCollector.Wizard.ViewModels.Interfaces;
 using NCollector.Wizard.Views;
 using Garsalix.Utils;
@@ -55,9 +54,8 @@ namespace NCollector.Wizard.ViewModels
                         Log.ErrorMessage(string.Format("Failed to navigate webrowser to {0}", Url), e);
                         throw;
                     }
-                    
-                    NotifyOfPropertyChange(() => CanComplete);
                 }
+                NotifyOfPropertyChange(() => CanComplete);
             }
         }
 

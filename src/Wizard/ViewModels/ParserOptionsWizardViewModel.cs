@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using Garsalix.Utils;
 using NCollector.Extensions;
-using NCollector.Utility;
 using NCollector.Wizard.ViewModels.Interfaces;
 using Caliburn.Micro;
 using NCollector.Model;
@@ -180,7 +179,7 @@ namespace NCollector.Wizard.ViewModels
                         case HtmlFilterType.CssClass:
                             CurrentHtmlFilter.XPath = ".//*[@class='" + _htmlFilterWizardViewModel.Value + "']";
                             break;
-                        case HtmlFilterType.ElementId:
+                        case HtmlFilterType.Id:
                             CurrentHtmlFilter.XPath = ".//*[@id='" + _htmlFilterWizardViewModel.Value + "']";
                             break;
                     }

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using NCollector.Wizard.ViewModels;
 
 namespace NCollector.Wizard.Views
 {
@@ -12,6 +13,7 @@ namespace NCollector.Wizard.Views
             // Loads the XAML and assigns the named fields, such as PhotosCheckBox, that the view
             // declares.
             InitializeComponent();
+            WizardPageDescription.Attach(this, key => ((ExtensionsWizardViewModel)DataContext).SetDescriptionResource(key));
         }
     }
 }

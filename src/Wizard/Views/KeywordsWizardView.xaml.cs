@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using NCollector.Wizard.ViewModels;
 
 namespace NCollector.Wizard.Views
 {
@@ -11,6 +12,7 @@ namespace NCollector.Wizard.Views
         {
             // Loads the XAML; _currentKeywordField stays null until this has run.
             InitializeComponent();
+            WizardPageDescription.Attach(this, key => ((KeywordsWizardViewModel)DataContext).SetDescriptionResource(key));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using NCollector.Wizard.ViewModels;
 
 namespace NCollector.Wizard.Views
 {
@@ -18,6 +19,7 @@ namespace NCollector.Wizard.Views
                     {
                         txtName.Focus();
                     };
+            WizardPageDescription.Attach(this, key => ((ProjectSetupWizardViewModel)DataContext).SetDescriptionResource(key));
         }
     }
 }

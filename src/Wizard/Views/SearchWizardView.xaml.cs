@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using NCollector.Wizard.ViewModels;
 
 namespace NCollector.Wizard.Views
 {
@@ -13,6 +14,7 @@ namespace NCollector.Wizard.Views
             InitializeComponent();
             // Focus waits for Loaded, because SearchPhrase cannot take focus before it is shown.
             Loaded += (sender, args) => SearchPhrase.Focus();
+            WizardPageDescription.Attach(this, key => ((SearchWizardViewModel)DataContext).SetDescriptionResource(key));
         }
 
     }

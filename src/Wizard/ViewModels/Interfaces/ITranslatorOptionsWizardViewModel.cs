@@ -1,0 +1,9 @@
+namespace NCollector.Wizard.ViewModels.Interfaces
+{
+    /// <summary>
+    /// Interface for the translator options page
+    /// </summary>
+    public interface ITranslatorOptionsWizardViewModel : IWizardPageViewModelBase
+    {
+    }
+}
