@@ -177,6 +177,11 @@ namespace NCollector
             Report(e.Exception, "An unhandled exception occurred on the UI thread.");
             MessageBox.Show("An unexpected error occurred: " + e.Exception.Message, "NCollector Studio", MessageBoxButton.OK, MessageBoxImage.Error);
             e.Handled = true;
+            // A failure before the shell window shows leaves nothing to carry on with.
+            if (MainWindow == null)
+            {
+                Shutdown(1);
+            }
         }
 
         /// <summary>

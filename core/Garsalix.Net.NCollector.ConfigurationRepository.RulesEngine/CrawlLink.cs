@@ -44,6 +44,11 @@ namespace Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine
         public bool IsStart { get; set; }
 
         /// <summary>
+        /// True for a frame's page, part of the page that shows it: same level, no page limit.
+        /// </summary>
+        public bool IsFrame { get; set; }
+
+        /// <summary>
         /// The extension of the last path segment, lower case with its dot, or empty.
         /// </summary>
         public string Extension { get; private set; }

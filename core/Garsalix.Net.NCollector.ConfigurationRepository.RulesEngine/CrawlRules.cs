@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Garsalix.Net.NCollector.Core;
 using NCollectorStudio.ProjectSchema.v01;
 
 namespace Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine
@@ -67,7 +68,7 @@ namespace Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine
                 {
                     return lastLevel ? new LinkDecision { Download = true } : LinkDecision.Skip(SkipReason.MaxLevels);
                 }
-                if (_project.PageLimit != null && _project.PageLimit > 0 && pagesScanned >= _project.PageLimit)
+                if (!link.IsFrame && _project.PageLimit != null && _project.PageLimit > 0 && pagesScanned >= _project.PageLimit)
                 {
                     return LinkDecision.Skip(SkipReason.MaxPages);
                 }
@@ -107,7 +108,15 @@ namespace Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine
         /// </summary>
         public bool IsPageLink(CrawlLink link)
         {
-            return !link.IsEmbedded && (_pageExtensions.Contains(link.Extension) || (_project.ParserOptions.Rss.Parse && _feedExtensions.Contains(link.Extension)));
+            return !link.IsEmbedded && (IsPageExtension(link.Extension) || (_project.ParserOptions.Rss.Parse && _feedExtensions.Contains(link.Extension)));
+        }
+
+        /// <summary>
+        /// True for a page's extension, none, or one whose type is not known ("/users/john.doe").
+        /// </summary>
+        public static bool IsPageExtension(string extension)
+        {
+            return _pageExtensions.Contains(extension) || MimeHelper.GetInstance().GetMimeTypeFromExtension(extension) == MimeHelper.DefaultMimeType;
         }
 
         /// <summary>

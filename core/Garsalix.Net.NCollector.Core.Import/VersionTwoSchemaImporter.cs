@@ -19,7 +19,7 @@ namespace Garsalix.Net.NCollector.Core.Import
         /// </summary>
         private const string ChromeUserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/536.11 (KHTML, like Gecko) Chrome/20.0.1132.57 Safari/536.11";
 
-        private static readonly Regex _addressRegex = new Regex(@"https?://[^\s""'<>]+", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex _addressRegex = new Regex(@"(?<!xmlns(:\w+)?\s*=\s*[""'])https?://[^\s""'<>]+", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Builds a file-rip project named after the file, with every distinct http/https address

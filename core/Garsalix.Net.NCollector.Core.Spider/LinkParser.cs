@@ -55,9 +55,10 @@ namespace Garsalix.Net.NCollector.Core.Spider
         /// Visits the links of the page inside the scope nodes (the whole page when scope is null):
         /// address attributes; with ParseEmbeddedCss style elements and attributes; with
         /// ParseEmbeddedJavascript script blocks; javascript: links are read as script unless
-        /// IgnoreScriptLinks, and frames are skipped with IgnoreFrameLinks.
+        /// IgnoreScriptLinks, and frames are skipped with IgnoreFrameLinks (given to frameVisitor, when there is one).
         /// </summary>
-        public static void VisitHtml(HtmlDocument document, HtmlParserOptions options, IEnumerable<HtmlNode> scope, Func<string, bool, string> visitor)
+        public static void VisitHtml(HtmlDocument document, HtmlParserOptions options, IEnumerable<HtmlNode> scope, Func<string, bool, string> visitor,
+            Func<string, string> frameVisitor = null)
         {
             var nodes = (scope ?? new[] { document.DocumentNode }).SelectMany(node => node.DescendantsAndSelf()).Distinct().ToList();
             foreach (var node in nodes)
@@ -98,7 +99,8 @@ namespace Garsalix.Net.NCollector.Core.Spider
                     }
                     var rel = node.GetAttributeValue("rel", string.Empty).ToLowerInvariant();
                     var embedded = entry.Item3 || (node.Name == "link" && (rel.Contains("stylesheet") || rel.Contains("icon")));
-                    Replace(attribute, value, value.Length == 0 ? null : visitor(value, embedded));
+                    var frame = frameVisitor != null && (node.Name == "frame" || node.Name == "iframe");
+                    Replace(attribute, value, value.Length == 0 ? null : frame ? frameVisitor(value) : visitor(value, embedded));
                 }
                 var style = node.Attributes["style"];
                 if (style != null && options.ParseEmbeddedCss)

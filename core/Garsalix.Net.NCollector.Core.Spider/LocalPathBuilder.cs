@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine;
 using Garsalix.Utils;
 
 namespace Garsalix.Net.NCollector.Core.Spider
@@ -29,11 +30,13 @@ namespace Garsalix.Net.NCollector.Core.Spider
 
         /// <summary>
         /// A free path, relative to the target folder, for the address; pages (HTML content) end
-        /// in .html and a name without extension gets the content's one.
+        /// in .html and a name without extension, or with a page's, gets the content's one.
         /// </summary>
         public string Next(Uri uri, string contentExtension)
         {
-            var segments = Uri.UnescapeDataString(uri.AbsolutePath).Split('/').Select(FileUtils.ToSafePath).ToList();
+            // Split before decoding, so an escaped "/" cannot add folders; "." and ".." name no folder.
+            var segments = uri.AbsolutePath.Split('/').Select(segment => FileUtils.ToSafePath(Uri.UnescapeDataString(segment)))
+                .Select(segment => segment == "." || segment == ".." ? "_" : segment).ToList();
             var name = segments.Last();
             name = name.Length == 0 ? "index" : name;
             var extension = Path.GetExtension(name);
@@ -46,7 +49,7 @@ namespace Garsalix.Net.NCollector.Core.Spider
             {
                 extension += ".html";
             }
-            else if (extension.Length == 0 && contentExtension != null)
+            else if (contentExtension != null && (extension.Length == 0 || CrawlRules.IsPageExtension(extension)))
             {
                 extension = contentExtension;
             }

@@ -38,14 +38,14 @@ namespace Garsalix.Net.NCollector.Core.Spider
         private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
         private static readonly string[] _reservedNames =
         {
-            SessionLinkRepository.FileName, SessionLinkRepository.FileName + ".tmp", ProjectStateRepository.FileName, FavouriteIconFileName
+            SessionLinkRepository.FileName, SessionLinkRepository.FileName + ".tmp", ProjectStateRepository.FileName, ProjectStateRepository.FileName + ".tmp", FavouriteIconFileName
         };
 
         private readonly ProjectSchema _project;
         private readonly ManualResetEvent _notPaused = new ManualResetEvent(true);
         private readonly Dictionary<string, RobotsTxt> _robots = new Dictionary<string, RobotsTxt>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> _seen = new HashSet<string>(StringComparer.Ordinal);
-        private readonly List<Tuple<SessionLink, ContentKind>> _savedDocuments = new List<Tuple<SessionLink, ContentKind>>();
+        private readonly List<Tuple<SessionLink, ContentKind, Uri>> _savedDocuments = new List<Tuple<SessionLink, ContentKind, Uri>>();
         private volatile bool _stopRequested;
         private bool _hasRun;
         private bool _downloadLimitReached;
@@ -271,17 +271,23 @@ namespace Garsalix.Net.NCollector.Core.Spider
 
         public void Pause()
         {
-            if (IsRunning && !_stopRequested)
+            lock (_notPaused)
             {
-                _notPaused.Reset();
-                IsPaused = true;
+                if (IsRunning && !_stopRequested)
+                {
+                    _notPaused.Reset();
+                    IsPaused = true;
+                }
             }
         }
 
         public void Resume()
         {
-            _notPaused.Set();
-            IsPaused = false;
+            lock (_notPaused)
+            {
+                _notPaused.Set();
+                IsPaused = false;
+            }
         }
 
         /// <summary>
@@ -290,9 +296,12 @@ namespace Garsalix.Net.NCollector.Core.Spider
         /// </summary>
         public void Stop()
         {
-            _stopRequested = true;
-            IsStopped = true;
-            _notPaused.Set();
+            lock (_notPaused)
+            {
+                _stopRequested = true;
+                IsStopped = true;
+                _notPaused.Set();
+            }
         }
 
         private void Crawl()
@@ -336,9 +345,17 @@ namespace Garsalix.Net.NCollector.Core.Spider
                             FailedLinkDownloads++;
                             Record(current[i], SessionLinkStatus.Failed, ex.Message, 0, current[i].Extension, null);
                         }
-                        if (DateTime.UtcNow - _lastSave > SaveInterval)
+                        try
                         {
-                            SaveProgress(stateRepository, ProjectStatus.Running);
+                            if (DateTime.UtcNow - _lastSave > SaveInterval)
+                            {
+                                SaveProgress(stateRepository, ProjectStatus.Running);
+                            }
+                        }
+                        catch (IOException ex)
+                        {
+                            // Another process reading the records; the next save retries.
+                            Log.ErrorMessage("The run's progress could not be saved.", ex);
                         }
                     }
                     current = next;
@@ -386,17 +403,14 @@ namespace Garsalix.Net.NCollector.Core.Spider
             }
             if (!decision.Scan && !decision.Parse)
             {
-                var existing = _links.Find(link.Address);
+                if (KeepCached(link))
+                {
+                    return;
+                }
                 if (_project.PreviewMode)
                 {
                     Record(link, SessionLinkStatus.Preview, null, 0, link.Extension, null);
                     KeepPreview();
-                    return;
-                }
-                if (existing != null && existing.Status == SessionLinkStatus.Success && File.Exists(existing.LocalFullPath))
-                {
-                    FilesAlreadyInCache++;
-                    CountKept();
                     return;
                 }
             }
@@ -424,7 +438,7 @@ namespace Garsalix.Net.NCollector.Core.Spider
                 TotalPagesScanned++;
                 if (kind == ContentKind.Html)
                 {
-                    ScanPage(link, result, next);
+                    ScanPage(link, result, current, next);
                 }
                 else
                 {
@@ -458,8 +472,11 @@ namespace Garsalix.Net.NCollector.Core.Spider
             }
             if (_project.PreviewMode)
             {
-                Record(link, SessionLinkStatus.Preview, scanned ? "Scanned" : null, result.Data.Length, extension, null);
-                KeepPreview();
+                if (!KeepCached(link))
+                {
+                    Record(link, SessionLinkStatus.Preview, scanned ? "Scanned" : null, result.Data.Length, extension, null);
+                    KeepPreview();
+                }
                 return;
             }
             var reason = scanned ? null : CheckRestrictions(result, extension);
@@ -468,16 +485,17 @@ namespace Garsalix.Net.NCollector.Core.Spider
                 Abort(link, reason);
                 return;
             }
-            Save(link, result.Data, extension, kind, scanned);
+            Save(link, result, extension, kind, scanned);
         }
 
-        private void ScanPage(CrawlLink link, FetchResult result, List<CrawlLink> next)
+        private void ScanPage(CrawlLink link, FetchResult result, List<CrawlLink> current, List<CrawlLink> next)
         {
             var document = new HtmlDocument();
             document.LoadHtml(Decode(result));
             var baseUri = GetBaseUri(document, result.ResponseUri);
             LinkParser.VisitHtml(document, _project.ParserOptions.Html, GetHtmlFilterScope(document, link.Level),
-                (url, embedded) => Found(baseUri, url, link.Address, link.Level + 1, embedded, next));
+                (url, embedded) => Found(baseUri, url, link.Address, link.Level + 1, embedded, next),
+                url => Found(baseUri, url, link.Address, link.Level, false, current, true));
             if (link.IsStart && FavouriteIcon == null)
             {
                 SaveFavouriteIcon(document, baseUri);
@@ -510,19 +528,19 @@ namespace Garsalix.Net.NCollector.Core.Spider
             return scope;
         }
 
-        private string Found(Uri baseUri, string url, string referrer, int level, bool embedded, List<CrawlLink> list)
+        private string Found(Uri baseUri, string url, string referrer, int level, bool embedded, List<CrawlLink> list, bool isFrame = false)
         {
             var uri = Resolve(baseUri, url);
             if (uri != null)
             {
-                Enqueue(uri, referrer, level, embedded, list, false);
+                Enqueue(uri, referrer, level, embedded, list, false, isFrame);
             }
             return null;
         }
 
-        private void Enqueue(Uri uri, string referrer, int level, bool embedded, List<CrawlLink> list, bool isStart)
+        private void Enqueue(Uri uri, string referrer, int level, bool embedded, List<CrawlLink> list, bool isStart, bool isFrame = false)
         {
-            var link = new CrawlLink(uri, referrer, level, embedded) { IsStart = isStart };
+            var link = new CrawlLink(uri, referrer, level, embedded) { IsStart = isStart, IsFrame = isFrame };
             if (_seen.Add(link.Address))
             {
                 list.Add(link);
@@ -561,6 +579,21 @@ namespace Garsalix.Net.NCollector.Core.Spider
             }
         }
 
+        /// <summary>
+        /// Counts the link as already saved when an earlier run saved it and the file is still there.
+        /// </summary>
+        private bool KeepCached(CrawlLink link)
+        {
+            var existing = _links.Find(link.Address);
+            if (existing == null || existing.Status != SessionLinkStatus.Success || !File.Exists(existing.LocalFullPath))
+            {
+                return false;
+            }
+            FilesAlreadyInCache++;
+            CountKept();
+            return true;
+        }
+
         private void KeepPreview()
         {
             Statistics.DownloadedFiles++;
@@ -573,8 +606,9 @@ namespace Garsalix.Net.NCollector.Core.Spider
             Record(link, SessionLinkStatus.Aborted, reason, 0, link.Extension, null);
         }
 
-        private void Save(CrawlLink link, byte[] data, string extension, ContentKind kind, bool scanned)
+        private void Save(CrawlLink link, FetchResult result, string extension, ContentKind kind, bool scanned)
         {
+            var data = result.Data;
             var existing = _links.Find(link.Address);
             var relativePath = existing != null && existing.Status == SessionLinkStatus.Success && !string.IsNullOrEmpty(existing.LocalRelativePath)
                 ? existing.LocalRelativePath
@@ -600,7 +634,8 @@ namespace Garsalix.Net.NCollector.Core.Spider
             CountKept();
             if (kind != ContentKind.Other)
             {
-                _savedDocuments.Add(Tuple.Create(record, kind));
+                // Kept with the address that answered, which the page's links are relative to.
+                _savedDocuments.Add(Tuple.Create(record, kind, result.ResponseUri));
             }
         }
 
@@ -718,7 +753,7 @@ namespace Garsalix.Net.NCollector.Core.Spider
                 try
                 {
                     var text = File.ReadAllText(record.LocalFullPath, Latin1);
-                    var translated = Translate(record, _savedDocuments[i].Item2, text);
+                    var translated = Translate(record, _savedDocuments[i].Item2, _savedDocuments[i].Item3, text);
                     if (translated != text)
                     {
                         File.WriteAllText(record.LocalFullPath, translated, Latin1);
@@ -731,10 +766,9 @@ namespace Garsalix.Net.NCollector.Core.Spider
             }
         }
 
-        private string Translate(SessionLink record, ContentKind kind, string text)
+        private string Translate(SessionLink record, ContentKind kind, Uri documentUri, string text)
         {
             var options = _project.TranslatorOptions;
-            var documentUri = new Uri(record.RequestUri);
             Func<string, bool, string> map = (url, embedded) => GetLocalAddress(documentUri, url, record.LocalFullPath);
             switch (kind)
             {
@@ -895,7 +929,7 @@ namespace Garsalix.Net.NCollector.Core.Spider
             {
                 LinksProcessed = LinksProcessed,
                 DocumentsScanned = TotalPagesScanned,
-                FilesDownloaded = Statistics.DownloadedFiles,
+                FilesDownloaded = Statistics.DownloadedFiles + FilesAlreadyInCache,
                 Status = status,
                 BytesDownloaded = BytesDownloaded,
                 TotalBytesDownloaded = TotalBytesDownloaded,

@@ -194,8 +194,8 @@ namespace NCollectorStudio.ProjectSchema.v01
         }
 
         /// <summary>
-        /// Reads a project file. A file that is not in this format gives null; a missing file
-        /// throws.
+        /// Reads a project file. A file that is not in this format gives null; a missing file, or
+        /// a project file that can't be read, throws.
         /// </summary>
         public static Task<ProjectSchema> LoadAsync(string path)
         {
@@ -216,10 +216,6 @@ namespace NCollectorStudio.ProjectSchema.v01
                     }
                 }
                 catch (XmlException)
-                {
-                    return null;
-                }
-                catch (InvalidOperationException)
                 {
                     return null;
                 }

@@ -38,13 +38,22 @@ namespace NCollectorStudio.Repository
             }
         }
 
+        /// <summary>
+        /// Writes the state to a temporary file first, so a run killed mid-write leaves no truncated state.
+        /// </summary>
         public void Save(ProjectState state)
         {
             Directory.CreateDirectory(_targetFolder);
-            using (var stream = File.Create(Path.Combine(_targetFolder, FileName)))
+            var path = Path.Combine(_targetFolder, FileName);
+            using (var stream = File.Create(path + ".tmp"))
             {
                 _serializer.Serialize(stream, state);
             }
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
+            File.Move(path + ".tmp", path);
         }
     }
 }

@@ -43,10 +43,6 @@ namespace NCollectorStudio.Repository
                     _links = (List<SessionLink>)_serializer.Deserialize(stream);
                 }
             }
-            else if (mode == ProjectRepositoryMode.ReadWrite)
-            {
-                Directory.CreateDirectory(targetFolder);
-            }
             foreach (var link in _links)
             {
                 _byUri[link.RequestUri] = link;
@@ -112,6 +108,7 @@ namespace NCollectorStudio.Repository
                 {
                     return;
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(_path));
                 var temporary = _path + ".tmp";
                 using (var stream = File.Create(temporary))
                 {

@@ -757,6 +757,8 @@ namespace NCollector.ViewModels
 				NotifyOfPropertyChange(()=>SelectedImage);
 				NotifyOfPropertyChange(() => CanOpenImageReferringUri);
 				NotifyOfPropertyChange(() => CanOpenImageSourceUri);
+				NotifyOfPropertyChange(() => CanOpenImageInAssociatedApplication);
+				NotifyOfPropertyChange(() => CanOpenImageDirectory);
 			}
 		}
 

@@ -40,6 +40,7 @@ namespace NCollector.ViewModels
         private int _overlays;
         private TaskbarItemProgressState _progressState;
         private bool _modifiedDuringRun;
+        private bool _closeAfterRun;
 
         /// <summary>
         /// The wizard dialog is taken as itself, not by its interface, because the shell tells it
@@ -180,12 +181,9 @@ namespace NCollector.ViewModels
         /// </summary>
         public override void CanClose(System.Action<bool> callback)
         {
-            if (CurrentSpider != null && AskToStop(StopDialogMode.End) == StopConfirmResult.Cancel)
-            {
-                callback(false);
-                return;
-            }
-            callback(true);
+            // On Stop the window waits for the run to end and save its records, then closes.
+            _closeAfterRun = CurrentSpider != null && AskToStop(StopDialogMode.End) != StopConfirmResult.Cancel;
+            callback(CurrentSpider == null);
         }
 
         #endregion
@@ -419,6 +417,10 @@ namespace NCollector.ViewModels
                 // While the wizard reconfigures the project, the list is refreshed without
                 // selecting it, which would close the wizard.
                 _events.PublishOnUIThread(new RefreshProjectsMessage(_modifiedDuringRun ? null : project.ProjectFilename));
+                if (_closeAfterRun)
+                {
+                    TryClose();
+                }
             }
         }
 

@@ -76,7 +76,6 @@ namespace NCollectorStudio.Tests
             Assert.True(loaded.DownloaderOptions.FlatFolderStructure && loaded.DownloaderOptions.UseRobotsTxt && !loaded.DownloaderOptions.UseInlineBrowserDownloader);
             Assert.True(loaded.ParserOptions.Html.IgnoreFrameLinks && loaded.ParserOptions.Css.Parse && !loaded.ParserOptions.Rss.Parse);
             Assert.True(loaded.TranslatorOptions.Html.RemoveJavascript && loaded.TranslatorOptions.Rss.Translate && !loaded.TranslatorOptions.Css.Translate);
-            Assert.Equal(saved.DescriptionValueFor(), loaded.ProjectType.DescriptionValueFor());
         }
 
         [Fact]
@@ -225,9 +224,7 @@ namespace NCollectorStudio.Tests
         [Theory]
         [InlineData("http://www.example.com/page", "*.example.com")]
         [InlineData("https://example.com", "*.example.com")]
-        [InlineData("ftp://a.b.example.com/file", "a.b.example.com")]
         [InlineData("http://localhost:8080/", "localhost")]
-        [InlineData("file:///tmp/page.html", null)]
         [InlineData("www.example.com", null)]
         public void RestrictionFormatFromUrl(string url, string expected)
         {

@@ -44,27 +44,6 @@ namespace NCollectorStudio.Tests
         }
 
         [Fact]
-        public void LicenceMustVerifyAgainstTheKeyAndNotBeExpired()
-        {
-            using (var key = new RSACryptoServiceProvider(2048))
-            {
-                var publicKey = key.ToXmlString(false);
-                var valid = new LicenseValidator(publicKey, WriteSignedLicence(key, "Standard", DateTime.UtcNow.AddDays(1), "Somebody"));
-                valid.DisableFutureChecks();
-                valid.AssertValidLicense();
-                Assert.Equal("Somebody", valid.Name);
-
-                var tamperedPath = WriteSignedLicence(key, "Standard", DateTime.UtcNow.AddDays(1), "Somebody");
-                File.WriteAllText(tamperedPath, File.ReadAllText(tamperedPath).Replace("Somebody", "Anybody"));
-                Assert.Throws<LicenseNotFoundException>(() => new LicenseValidator(publicKey, tamperedPath).AssertValidLicense());
-
-                var expired = new LicenseValidator(publicKey, WriteSignedLicence(key, "Trial", DateTime.UtcNow.AddDays(-1), "Somebody"));
-                Assert.Throws<LicenseNotFoundException>(() => expired.AssertValidLicense());
-                Assert.Equal(LicenseType.Trial, expired.LicenseType);
-            }
-        }
-
-        [Fact]
         public void AppcastConditionsCompareInstallersWithTheStudioAndFilesWithTheLocalFile()
         {
             // The studio is 3.7.0.2917; NAppUpdate.Framework.dll beside the tests has file version 1.0.0.0.

@@ -117,7 +117,8 @@ namespace NCollectorStudio.Tests
         {
             var site = Site();
             site.Add("/index.html", "text/html", Page("<a href='" + site.BaseUrl + "sub/page.html'>p</a><img src='" + site.BaseUrl + "img/a.png'><img src='sub/a.png'>"
-                + "<link rel='stylesheet' href='css/s.css'><iframe src='/frame.html'></iframe><script>var x = 1;</script>"));
+                + "<link rel='stylesheet' href='css/s.css'><iframe src='/frame.html'></iframe><script>var x = 1;</script><img src='/a%2F..%2F..%2F..%2Fout.png'>"
+                + "<img src='/pic.php?id=3'><a href='/users/john.doe'></a>"));
             site.Add("/sub/page.html", "text/html", Page("<img src='../img/a.png'><a href='/sub/next.html'>n</a>"));
             site.Add("/sub/next.html", "text/html", Page(""));
             site.Add("/frame.html", "text/html", Page(""));
@@ -125,6 +126,9 @@ namespace NCollectorStudio.Tests
             site.Add("/img/a.png", "image/png", Convert.FromBase64String(Png10x10));
             site.Add("/sub/a.png", "image/png", Convert.FromBase64String(Png120x80));
             site.Add("/img/bg.gif", "image/gif", Convert.FromBase64String(Gif80x60));
+            site.Add("/out.png", "image/png", Convert.FromBase64String(Png10x10));
+            site.Add("/pic.php?id=3", "image/png", Convert.FromBase64String(Png10x10));
+            site.Add("/users/john.doe", "text/html", Page(""));
 
             var project = Project(SchemaProjectType.OfflineBrowse, site.BaseUrl + "index.html");
             project.LevelLimit = 2;
@@ -144,6 +148,7 @@ namespace NCollectorStudio.Tests
             Assert.Contains("'/sub/next.html'", page);
             Assert.Equal("body { background: url(../img/bg.gif) }", File.ReadAllText(Path.Combine(root, "css", "s.css")));
             Assert.True(File.Exists(Path.Combine(root, "sub", "a.png")));
+            Assert.True(File.Exists(Path.Combine(root, "a_.._.._.._out.png")));
             Assert.DoesNotContain("/frame.html", site.Requests);
             using (var links = new SessionLinkRepository(project.TargetFolder, ProjectRepositoryMode.ReadOnly))
             {
@@ -156,12 +161,19 @@ namespace NCollectorStudio.Tests
             project.TranslatorOptions.Html.Translate = true;
             Run(project);
             var files = Directory.GetFiles(project.TargetFolder).Select(Path.GetFileName).OrderBy(name => name).ToArray();
-            Assert.Equal(new[] { "a.png", "a_1.png", "frame.html", "index.html", "page.html", ProjectStateRepository.FileName, "s.css", SessionLinkRepository.FileName }, files);
+            Assert.Equal(new[] { "a.png", "a_.._.._.._out.png", "a_1.png", "frame.html", "index.html", "john.doe.html", "page.html", "pic_id=3.png",
+                ProjectStateRepository.FileName, "s.css", SessionLinkRepository.FileName }, files);
             index = File.ReadAllText(Path.Combine(project.TargetFolder, "index.html")).Replace('\'', '"');
             Assert.Contains("href=\"page.html\"", index);
             Assert.Contains("src=\"a.png\"", index);
             Assert.Contains("src=\"a_1.png\"", index);
             Assert.Contains("<script", index);
+
+            // The single-page preset still saves the page's frames.
+            project = Project(SchemaProjectType.OfflineBrowse, site.BaseUrl + "index.html");
+            project.LevelLimit = project.PageLimit = 1;
+            Run(project);
+            Assert.Contains("frame.html", Saved(project));
         }
 
         [Fact]
@@ -217,9 +229,15 @@ namespace NCollectorStudio.Tests
             Assert.Equal(2, spider.Statistics.DownloadedFiles);
             Assert.Equal(new[] { "1.png", "2.png", "3.png", "4.png" }, Saved(project));
             Assert.Equal(1, site.Requests.Count(request => request == "/1.png"));
-            Assert.Equal(ProjectStatus.Idle, new ProjectStateRepository(project.TargetFolder).Load().Status);
+            var state = new ProjectStateRepository(project.TargetFolder).Load();
+            Assert.True(state.Status == ProjectStatus.Idle && state.FilesDownloaded == 4);
             var log = File.ReadAllText(Path.Combine(Garsalix.Utils.Log.SettingsDirectory, project.Name + ".log"));
             Assert.Contains("Resuming", log);
+
+            // A preview run keeps the records of the files already saved.
+            project.PreviewMode = true;
+            Assert.Equal(4, Run(project).FilesAlreadyInCache);
+            Assert.Equal(new[] { "1.png", "2.png", "3.png", "4.png" }, Saved(project));
         }
 
         [Fact]

@@ -212,6 +212,12 @@ namespace NCollector.Wizard.ViewModels
 
             var project = ProjectModel.CreateProjectfromModel(ProjectModel);
             var path = ProjectFile ?? LibraryFileFor(project);
+            // A new project never replaces another one of the same name.
+            if (ProjectFile == null && File.Exists(path))
+            {
+                ShowErrors(string.Format("There is already a project named \"{0}\" in your projects repository.", project.Name));
+                return;
+            }
             project.Save(path);
             Log.InfoMessage(string.Format("Saved project \"{0}\" to \"{1}\"", project.Name, path));
 
@@ -262,6 +268,11 @@ namespace NCollector.Wizard.ViewModels
             if (project == null)
             {
                 return null;
+            }
+            // A project saved with "save as" holds no target folder.
+            if (string.IsNullOrEmpty(project.TargetFolder))
+            {
+                project.TargetFolder = Path.Combine(WebripperConfiguration.Instance.DownloadsFolder, FileUtils.ToSafePath(project.Name));
             }
             var libraryFile = LibraryFileFor(project);
             project.Save(libraryFile);
