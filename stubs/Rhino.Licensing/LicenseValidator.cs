@@ -50,11 +50,6 @@ namespace Rhino.Licensing
         public string Name { get; private set; }
 
         /// <summary>
-        /// The licence's id.
-        /// </summary>
-        public Guid UserId { get; private set; }
-
-        /// <summary>
         /// Stops the periodic re-check that AssertValidLicense otherwise starts.
         /// </summary>
         public void DisableFutureChecks()
@@ -113,7 +108,6 @@ namespace Rhino.Licensing
                 var license = doc.DocumentElement;
                 LicenseType = (LicenseType)Enum.Parse(typeof(LicenseType), license.GetAttribute("type"), true);
                 ExpirationDate = XmlConvert.ToDateTime(license.GetAttribute("expiration"), XmlDateTimeSerializationMode.Utc);
-                UserId = new Guid(license.GetAttribute("id"));
                 var name = license["name"];
                 Name = name == null ? null : name.InnerText;
                 return true;

@@ -282,16 +282,25 @@ namespace NCollectorStudio.Tests
                 site.Add("/" + name, "image/png", Convert.FromBase64String(Png10x10));
             }
 
-            foreach (var on in new[] { true, false })
+            // One option at a time, in the order of the names; with none, nothing is found.
+            var options = new Action<ProjectSchema>[]
+            {
+                p => p.ParserOptions.Css.Parse = true,
+                p => p.ParserOptions.Rss.Parse = true,
+                p => p.ParserOptions.Javascript.Parse = true,
+                p => p.ParserOptions.Html.IgnoreScriptLinks = false,
+                p => p.ParserOptions.Html.ParseEmbeddedJavascript = true,
+                p => p.ParserOptions.Html.ParseEmbeddedCss = true,
+                p => { }
+            };
+            for (var i = 0; i < options.Length; i++)
             {
                 var project = Project(SchemaProjectType.FileRip, site.BaseUrl + "index.html");
                 project.DownloaderOptions.AddExtension(".png", "");
-                project.ParserOptions.Css.Parse = project.ParserOptions.Html.ParseEmbeddedCss = on;
-                project.ParserOptions.Javascript.Parse = project.ParserOptions.Html.ParseEmbeddedJavascript = on;
-                project.ParserOptions.Rss.Parse = on;
-                project.ParserOptions.Html.IgnoreScriptLinks = !on;
+                project.ParserOptions.Html.IgnoreScriptLinks = true;
+                options[i](project);
                 Run(project);
-                Assert.Equal(on ? names : new string[0], Saved(project));
+                Assert.Equal(names.Skip(i).Take(1), Saved(project));
             }
         }
 
