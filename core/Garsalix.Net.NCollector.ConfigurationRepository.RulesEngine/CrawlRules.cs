@@ -49,9 +49,11 @@ namespace Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine
             var matchesExtension = MatchesExtension(link.Extension, link.Level);
             var lastLevelFile = matchesExtension && _project.DownloaderOptions.IgnoreLevelLimitForMatchingExtensions;
             var isPage = IsPageLink(link);
+            var outsideDomain = false;
             if (!link.IsStart)
             {
-                if (!lastLevelFile && !IsAllowedByDomain(link.Uri, link.Level, link.IsEmbedded))
+                outsideDomain = !IsAllowedByDomain(link.Uri, link.Level, link.IsEmbedded);
+                if (!lastLevelFile && outsideDomain)
                 {
                     return LinkDecision.Skip(SkipReason.DomainRule);
                 }
@@ -64,9 +66,10 @@ namespace Garsalix.Net.NCollector.ConfigurationRepository.RulesEngine
             var lastLevel = lastLevelFile && link.Level == _project.LevelLimit + 1;
             if (isPage)
             {
-                if (!withinLevels)
+                // A wanted page outside the domain rules is saved, not scanned.
+                if (!withinLevels || outsideDomain)
                 {
-                    return lastLevel ? new LinkDecision { Download = true } : LinkDecision.Skip(SkipReason.MaxLevels);
+                    return lastLevel || withinLevels ? new LinkDecision { Download = true } : LinkDecision.Skip(SkipReason.MaxLevels);
                 }
                 if (!link.IsFrame && _project.PageLimit != null && _project.PageLimit > 0 && pagesScanned >= _project.PageLimit)
                 {

@@ -88,7 +88,8 @@ namespace NCollectorStudio.Tests
         {
             var site = Site();
             var other = Site();
-            other.Add("/other.html", "text/html", Page(""));
+            other.Add("/other.html", "text/html", Page("<a href='/beyond.html'></a>"));
+            other.Add("/beyond.html", "text/html", Page(""));
             other.Add("/ext.png", "image/png", Convert.FromBase64String(Png10x10));
             site.Add("/index.html", "text/html", Page("<a href='/inc/p.html'></a><a href='/exc/q.html'></a><a href='" + other.BaseUrl + "other.html'></a>"
                 + "<img src='" + other.BaseUrl + "ext.png'><img src='/exc/local.png'>"));
@@ -110,6 +111,15 @@ namespace NCollectorStudio.Tests
                 Assert.Equal(expected, Saved(project));
                 Assert.Equal(embedded ? 4 : 2, spider.Statistics.LinksIgnoredDomainRestrictions);
             }
+
+            // A wanted page on another host is saved with the last-level rule, but not scanned.
+            var rip = Project(SchemaProjectType.FileRip, site.BaseUrl + "index.html");
+            rip.AddDomainRestriction(new DomainRestriction(new Uri(site.BaseUrl).Authority));
+            rip.DownloaderOptions.AddExtension(".html", "");
+            rip.DownloaderOptions.IgnoreLevelLimitForMatchingExtensions = true;
+            Run(rip);
+            Assert.Contains("other.html", Saved(rip));
+            Assert.DoesNotContain("/beyond.html", other.Requests);
         }
 
         [Fact]
