@@ -43,17 +43,7 @@ namespace NCollectorStudio.Repository
         /// </summary>
         public void Save(ProjectState state)
         {
-            Directory.CreateDirectory(_targetFolder);
-            var path = Path.Combine(_targetFolder, FileName);
-            using (var stream = File.Create(path + ".tmp"))
-            {
-                _serializer.Serialize(stream, state);
-            }
-            if (File.Exists(path))
-            {
-                File.Delete(path);
-            }
-            File.Move(path + ".tmp", path);
+            XmlFile.Save(_serializer, state, Path.Combine(_targetFolder, FileName));
         }
     }
 }

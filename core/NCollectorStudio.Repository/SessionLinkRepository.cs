@@ -108,17 +108,7 @@ namespace NCollectorStudio.Repository
                 {
                     return;
                 }
-                Directory.CreateDirectory(Path.GetDirectoryName(_path));
-                var temporary = _path + ".tmp";
-                using (var stream = File.Create(temporary))
-                {
-                    _serializer.Serialize(stream, _links);
-                }
-                if (File.Exists(_path))
-                {
-                    File.Delete(_path);
-                }
-                File.Move(temporary, _path);
+                XmlFile.Save(_serializer, _links, _path);
                 _changed = false;
             }
         }
