@@ -25,14 +25,14 @@ namespace NCollector.Model
         }
 
         private AuthenticationType _authenticationMode;
-        /// <summary>
-        /// This setter sends no change notice, so bound views do not refresh when it is set in
-        /// code.
-        /// </summary>
         public AuthenticationType AuthenticationMode
         {
             get { return _authenticationMode; }
-            set { _authenticationMode = value; }
+            set
+            {
+                _authenticationMode = value;
+                NotifyOfPropertyChange(() => AuthenticationMode);
+            }
         }
 
         public string Username { get; set; }

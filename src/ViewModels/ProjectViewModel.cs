@@ -272,17 +272,24 @@ namespace NCollector.ViewModels
 		public void SaveProjectAs()
 		{
 			var targetFolder = Project.TargetFolder;
+			var projectFilename = Project.ProjectFilename;
 			// TargetFolder is blanked only for the duration of the save so the copy is written
-			// without it, then restored at line 272; if Save throws, the in-memory project keeps
-			// the empty folder because there is no finally.
+			// without it; Save points ProjectFilename at the copy, so both are put back.
 			Project.TargetFolder = string.Empty;
-			SaveFileDialog dialog = DialogHelper.GetSaveProjectDialog(Garsalix.Utils.FileUtils.ToSafePath(this.Project.Name));
-			var result = dialog.ShowDialog(Window.GetWindow(_view));
-			if (result == true)
+			try
 			{
-				Project.Save(dialog.FileName);
+				SaveFileDialog dialog = DialogHelper.GetSaveProjectDialog(Garsalix.Utils.FileUtils.ToSafePath(this.Project.Name));
+				var result = dialog.ShowDialog(Window.GetWindow(_view));
+				if (result == true)
+				{
+					Project.Save(dialog.FileName);
+				}
 			}
-			Project.TargetFolder = targetFolder;
+			finally
+			{
+				Project.TargetFolder = targetFolder;
+				Project.ProjectFilename = projectFilename;
+			}
 
 		}
 
@@ -773,6 +780,7 @@ namespace NCollector.ViewModels
 				NotifyOfPropertyChange(() => CanOpenSourceUri);
 				NotifyOfPropertyChange(() => CanOpenDownloadedFile);
 				NotifyOfPropertyChange(() => CanOpenLinkDirectory);
+				NotifyOfPropertyChange(() => CanOpenSpiderPath);
 			}
 		}
 
@@ -940,7 +948,7 @@ namespace NCollector.ViewModels
 
 		public bool CanOpenSpiderPath
 		{
-			get { return false; }
+			get { return this.SelectedFile != null; }
 		}
 
 		public bool CanOpenInDefaultBrowser

@@ -1,4 +1,4 @@
-using System.Windows.Controls;
+using System.Windows;
 using System.Windows.Input;
 using NCollector.ViewModels;
 
@@ -7,7 +7,7 @@ namespace NCollector.Views
     /// <summary>
     /// Shows one image of the project; the left and right arrow keys page through the others.
     /// </summary>
-    public partial class ImageViewerView : UserControl
+    public partial class ImageViewerView : Window
     {
         public ImageViewerView()
         {

@@ -20,6 +20,12 @@ namespace Caliburn.Micro
             }
         }
 
+        /// <summary>Raises PropertyChanged for every property, so bindings read them all again.</summary>
+        public void Refresh()
+        {
+            NotifyOfPropertyChange(string.Empty);
+        }
+
         /// <summary>Raises PropertyChanged for the property the expression reads, e.g. <c>() => Name</c>.</summary>
         public void NotifyOfPropertyChange<TProperty>(Expression<Func<TProperty>> property)
         {

@@ -101,6 +101,24 @@ namespace NCollectorStudio.Tests
         }
 
         [Fact]
+        public void AReusedPageAnnouncesAllItsValuesAgainWhenShown()
+        {
+            // The pages' own activation reads the studio's resources, which need WPF.
+            var page = new BarePage(_dialog);
+            _pages[typeof(ITranslatorOptionsWizardViewModel)] = page;
+            var announced = new List<string>();
+            page.PropertyChanged += (sender, args) => announced.Add(args.PropertyName);
+            ((IActivate)_dialog).Activate();
+            _dialog.ConfigureForMirror();
+            _dialog.Next();
+            _dialog.Next();
+            _dialog.Next();
+
+            Assert.Same(page, _dialog.ActiveItem);
+            Assert.Contains(string.Empty, announced);
+        }
+
+        [Fact]
         public async Task FinishSavesEachKindIntoTheProjectsFolderAndAnnouncesIt()
         {
             File.WriteAllText(Path.Combine(WebripperConfiguration.Instance.SearchProvidersFolder, "Test Images.xml"),
@@ -223,6 +241,15 @@ namespace NCollectorStudio.Tests
             public string LiteVersionInformation { get { return string.Empty; } }
 
             public string DownloadQueryValue { get { return "test"; } }
+        }
+
+        private class BarePage : WizardPageViewModelBase, ITranslatorOptionsWizardViewModel
+        {
+            public BarePage(IWizardDialogViewModel dialog) : base(dialog)
+            {
+            }
+
+            public override string DownloadQueryValue { get { return "bare"; } }
         }
 
         private class Recorder : IHandle<RefreshProjectsMessage>, IHandle<ConfirmWizardMessage>, IHandle<CancelWizardMessage>

@@ -198,13 +198,12 @@ namespace NCollector.Wizard.ViewModels
 
             NotifyOfPropertyChange(() => RecentUrls);
 
-            // With exactly one address, the field shows it for editing. With two or more, the
-            // field keeps its earlier text.
+            // With exactly one address, the field shows it for editing; otherwise it starts as "http://".
             if (ProjectModel.Urls.Count == 1)
             {
                 CurrentUrl = ProjectModel.Urls[0].Url;
             }
-            else if (ProjectModel.Urls.Count == 0)
+            else
             {
                 CurrentUrl = "http://";
             }

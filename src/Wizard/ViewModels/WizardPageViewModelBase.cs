@@ -27,12 +27,12 @@ namespace NCollector.Wizard.ViewModels
 
         /// <summary>
         /// The dialog may have been given another project since this page was last shown, so the
-        /// view reads the model again on every activation.
+        /// view reads the model and every value derived from it again on every activation.
         /// </summary>
         protected override void OnActivate()
         {
             base.OnActivate();
-            NotifyOfPropertyChange(() => ProjectModel);
+            Refresh();
         }
 
         /// <summary>

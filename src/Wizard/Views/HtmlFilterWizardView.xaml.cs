@@ -1,11 +1,11 @@
-using System.Windows.Controls;
+using System.Windows;
 
 namespace NCollector.Wizard.Views
 {
     /// <summary>
     /// Dialog asking for an element id or CSS class to filter on.
     /// </summary>
-    public partial class HtmlFilterWizardView : UserControl
+    public partial class HtmlFilterWizardView : Window
     {
         public HtmlFilterWizardView()
         {
