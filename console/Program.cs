@@ -20,7 +20,8 @@ namespace NCollector.Console
         private const string Usage = "Usage: NCollectorConsole <project.wrp>";
 
         /// <summary>
-        /// Exit codes: 0 the project ran, 1 no readable project was given, 2 no valid licence.
+        /// Exit codes: 0 the project ran, 1 no readable project was given, 2 no valid licence, 3 the
+        /// run failed outright.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -81,6 +82,11 @@ namespace NCollector.Console
             spider.Statistics.PropertyChanged += progress;
             output.WriteLine("Running \"{0}\" into \"{1}\"", project.Name, project.TargetFolder);
             spider.Run();
+            if (spider.RunError != null)
+            {
+                output.WriteLine("The run failed: {0}", spider.RunError.Message);
+                return 3;
+            }
 
             var statistics = spider.Statistics;
             output.WriteLine("Done: {0} pages scanned, {1} files saved, {2} already saved, {3} failed, {4:N0} bytes downloaded.",

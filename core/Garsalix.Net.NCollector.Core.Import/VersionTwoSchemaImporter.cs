@@ -31,8 +31,9 @@ namespace Garsalix.Net.NCollector.Core.Import
         {
             var addresses = _addressRegex.Matches(File.ReadAllText(path)).Cast<Match>()
                 // Addresses inside XML keep their entities (&amp;) in the raw text; an address that
-                // ends a sentence loses the full stop.
+                // ends a sentence loses the full stop, one in parentheses the closing parenthesis.
                 .Select(match => WebUtility.HtmlDecode(match.Value).TrimEnd('.', ',', ';'))
+                .Select(address => address.IndexOf('(') < 0 ? address.TrimEnd(')') : address)
                 .Where(address => Uri.TryCreate(address, UriKind.Absolute, out _))
                 .Distinct()
                 .ToList();

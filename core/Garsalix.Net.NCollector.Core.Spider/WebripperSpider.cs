@@ -229,6 +229,11 @@ namespace Garsalix.Net.NCollector.Core.Spider
         }
 
         /// <summary>
+        /// Why the run could not go on, when it failed outright; null otherwise.
+        /// </summary>
+        public Exception RunError { get; private set; }
+
+        /// <summary>
         /// Runs the whole crawl on the calling thread and returns when it is done or stopped. A
         /// spider runs once.
         /// </summary>
@@ -249,6 +254,7 @@ namespace Garsalix.Net.NCollector.Core.Spider
             }
             catch (Exception ex)
             {
+                RunError = ex;
                 Log.ErrorMessage(string.Format("The run of project \"{0}\" failed.", _project.Name), ex);
                 WriteProjectLog("The run failed: {0}", ex.Message);
             }
@@ -389,16 +395,16 @@ namespace Garsalix.Net.NCollector.Core.Spider
         private void Process(CrawlLink link, List<CrawlLink> current, List<CrawlLink> next)
         {
             LinksProcessed++;
-            if (_project.DownloaderOptions.UseRobotsTxt && !IsAllowedByRobots(link.Uri))
-            {
-                Statistics.LinksNotAllowedByRobot++;
-                WriteProjectLog("Not allowed by robots.txt: {0}", link.Address);
-                return;
-            }
             var decision = RulesEngine.Evaluate(link, TotalPagesScanned);
             if (decision.IsSkipped)
             {
                 CountSkip(decision.SkipReason);
+                return;
+            }
+            if (_project.DownloaderOptions.UseRobotsTxt && !IsAllowedByRobots(link.Uri))
+            {
+                Statistics.LinksNotAllowedByRobot++;
+                WriteProjectLog("Not allowed by robots.txt: {0}", link.Address);
                 return;
             }
             if (!decision.Scan && !decision.Parse)
@@ -822,15 +828,20 @@ namespace Garsalix.Net.NCollector.Core.Spider
 
         /// <summary>
         /// The path of the saved copy of the address, relative to the folder of the file that
-        /// links to it, with the link's #fragment; null when the address was not saved.
+        /// links to it, with the link's #fragment; the absolute web address when the address was
+        /// not saved, so the link still opens from the offline copy; null when it is no web address.
         /// </summary>
         private string GetLocalAddress(Uri baseUri, string url, string fromFile)
         {
             var uri = Resolve(baseUri, url);
-            var target = uri == null ? null : _links.Find(uri.GetLeftPart(UriPartial.Query));
-            if (target == null || target.Status != SessionLinkStatus.Success || string.IsNullOrEmpty(target.LocalFullPath))
+            if (uri == null)
             {
                 return null;
+            }
+            var target = _links.Find(uri.GetLeftPart(UriPartial.Query));
+            if (target == null || target.Status != SessionLinkStatus.Success || string.IsNullOrEmpty(target.LocalFullPath))
+            {
+                return uri.AbsoluteUri;
             }
             var comparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
             var from = Path.GetDirectoryName(fromFile).Split(Path.DirectorySeparatorChar);

@@ -80,6 +80,11 @@ namespace NCollectorStudio.Tests
             Assert.Equal(1, ConsoleProgram.RunProject(Path.Combine(_folder, "missing.wrp"), output));
             Assert.Equal(1, ConsoleProgram.RunProject(null, output));
             Assert.Contains("Usage: NCollectorConsole <project.wrp>", output.ToString());
+
+            // A target folder beneath a file can't be created, so the run fails outright.
+            File.WriteAllText(Path.Combine(_folder, "file"), string.Empty);
+            Assert.Equal(3, ConsoleProgram.RunProject(SaveProject(Path.Combine(_folder, "file", "target")), output));
+            Assert.Contains("The run failed: ", output.ToString());
         }
 
         [Fact]
@@ -158,9 +163,9 @@ namespace NCollectorStudio.Tests
             }
         }
 
-        private string SaveProject()
+        private string SaveProject(string target = null)
         {
-            var project = new ProjectSchema { Name = _name, TargetFolder = Path.Combine(_folder, "target"), ProjectType = SchemaProjectType.FileRip };
+            var project = new ProjectSchema { Name = _name, TargetFolder = target ?? Path.Combine(_folder, "target"), ProjectType = SchemaProjectType.FileRip };
             project.AddUrl(_site.BaseUrl + "index.html");
             project.DownloaderOptions.AddExtension(".png", "");
             var path = Path.Combine(_folder, "project.wrp");

@@ -131,11 +131,12 @@ namespace NCollectorStudio.Tests
         public async Task ConvertReadsTheAddressesAndNameOfAnOlderFileAndSavesOnRequest()
         {
             var path = Path.Combine(_folder, "Old rip.wrp");
-            var text = "<Project><Start>http://a.example/x?p=1&amp;q=2</Start>\n[Links]\nhttps://b.example/y.\nhttp://a.example/x?p=1&amp;q=2</Project>";
+            var text = "<Project><Start>http://a.example/x?p=1&amp;q=2</Start>\n[Links]\nhttps://b.example/y.\nhttp://a.example/x?p=1&amp;q=2\n"
+                + "(old copy at http://mirror.example.com/news). http://c.example/A_(b)</Project>";
             File.WriteAllText(path, text);
 
             var project = VersionTwoSchemaImporter.Convert(path, false);
-            Assert.Equal(new[] { "http://a.example/x?p=1&q=2", "https://b.example/y" }, project.Urls.Select(u => u.Url));
+            Assert.Equal(new[] { "http://a.example/x?p=1&q=2", "https://b.example/y", "http://mirror.example.com/news", "http://c.example/A_(b)" }, project.Urls.Select(u => u.Url));
             Assert.Equal("Old rip", project.Name);
             Assert.Equal(SchemaProjectType.FileRip, project.ProjectType);
             Assert.Equal(Path.Combine(WebripperConfiguration.Instance.DownloadsFolder, "Old rip"), project.TargetFolder);

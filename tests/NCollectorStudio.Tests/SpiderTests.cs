@@ -155,7 +155,7 @@ namespace NCollectorStudio.Tests
             Assert.DoesNotContain("<script", index);
             var page = File.ReadAllText(Path.Combine(root, "sub", "page.html"));
             Assert.Contains("'../img/a.png'", page);
-            Assert.Contains("'/sub/next.html'", page);
+            Assert.Contains("'" + site.BaseUrl + "sub/next.html'", page);
             Assert.Equal("body { background: url(../img/bg.gif) }", File.ReadAllText(Path.Combine(root, "css", "s.css")));
             Assert.True(File.Exists(Path.Combine(root, "sub", "a.png")));
             Assert.True(File.Exists(Path.Combine(root, "a_.._.._.._out.png")));
@@ -351,7 +351,10 @@ namespace NCollectorStudio.Tests
         {
             var site = Site();
             site.Add("/robots.txt", "text/plain", "User-agent: *\nDisallow: /private/\n\nUser-agent: SpiderTests\nDisallow: /agent-only/\n\nUser-agent: OtherBot\nDisallow: /\n");
-            site.Add("/index.html", "text/html", Page("<img src='/private/a.png'><img src='/agent-only/b.png'><img src='/public/c.png'>"));
+            var other = Site();
+            other.Add("/robots.txt", "text/plain", "User-agent: *\nDisallow:\n");
+            site.Add("/index.html", "text/html", Page("<img src='/private/a.png'><img src='/agent-only/b.png'><img src='/public/c.png'>"
+                + "<a href='" + other.BaseUrl + "d.png'></a>"));
             foreach (var path in new[] { "/private/a.png", "/agent-only/b.png", "/public/c.png" })
             {
                 site.Add(path, "image/png", Convert.FromBase64String(Png10x10));
@@ -360,10 +363,14 @@ namespace NCollectorStudio.Tests
             var project = Project(SchemaProjectType.FileRip, site.BaseUrl + "index.html");
             project.DownloaderOptions.UseRobotsTxt = true;
             project.DownloaderOptions.AddExtension(".png", "");
+            project.AddDomainRestriction(new DomainRestriction(new Uri(site.BaseUrl).Authority));
             var spider = Run(project);
             Assert.Equal(new[] { "c.png" }, Saved(project));
             Assert.Equal(2, spider.Statistics.LinksNotAllowedByRobot);
             Assert.DoesNotContain("/private/a.png", site.Requests);
+            // The project's own rules come first: the excluded host's robots.txt is not asked.
+            Assert.Equal(1, spider.Statistics.LinksIgnoredDomainRestrictions);
+            Assert.Empty(other.Requests);
         }
 
         [Fact]
