@@ -198,7 +198,8 @@ namespace NCollector.Wizard.ViewModels
 
             NotifyOfPropertyChange(() => RecentUrls);
 
-            // With exactly one address, the field shows it for editing; otherwise it starts as "http://".
+            // With exactly one address, the field shows it for editing; otherwise it starts as
+            // "http://".
             if (ProjectModel.Urls.Count == 1)
             {
                 CurrentUrl = ProjectModel.Urls[0].Url;
