@@ -65,6 +65,7 @@ namespace NCollector.Model
             {
                 _enabledForEmbedded = value;
                 NotifyOfPropertyChange(() => EnabledForEmbedded);
+                NotifyOfPropertyChange(() => Display);
             }
         }
 

@@ -1044,11 +1044,11 @@ namespace NCollector.Model
             if (model.MinimumSize != 0)
             {
                 // Kilobytes in the model, bytes in the file, e.g. 2 gives 2048.
-                minimumSize = model.MinimumSize * 1024;
+                minimumSize = model.MinimumSize * 1024L;
             }
             if (model.MaximumSize != 0)
             {
-                maximumSize = model.MaximumSize * 1024;
+                maximumSize = model.MaximumSize * 1024L;
             }
             projectSchema.SetSizeRestriction(minimumSize, maximumSize);
 

@@ -155,6 +155,17 @@ namespace NCollectorStudio.Tests
         }
 
         [Fact]
+        public void ADomainRuleAnnouncesItsSummaryWhenTheEmbeddedFlagChanges()
+        {
+            var rule = new ProjectAllowedDomainModel { UriExpression = "127.0.0.1" };
+            var changed = new System.Collections.Generic.List<string>();
+            rule.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
+            rule.EnabledForEmbedded = true;
+            Assert.Contains("Display", changed);
+            Assert.Equal("Include 127.0.0.1, enabledForEmbedded", rule.Display);
+        }
+
+        [Fact]
         public void TrialTextIsEmptyWithoutLicence()
         {
             Assert.Equal(string.Empty, new LicensePromptViewModel(null).ContinueTrialText);

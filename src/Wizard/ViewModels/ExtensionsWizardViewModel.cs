@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -59,20 +60,26 @@ namespace NCollector.Wizard.ViewModels
             get { return _currentExtension; }
             set 
             {
+                // The replaced model is let go, so it no longer raises CanAddExtension
+                // notifications for this page once it is stored in the project.
+                if (_currentExtension != null)
+                {
+                    _currentExtension.PropertyChanged -= CurrentExtensionChanged;
+                }
                 _currentExtension = value;
                 NotifyOfPropertyChange(() => CurrentExtension);
                 NotifyOfPropertyChange(() => CanAddExtension);
 
                 if (CurrentExtension != null)
                 {
-                    // A handler is added each time a new model is assigned and never removed, so
-                    // replaced models keep raising CanAddExtension notifications for this page.
-                    CurrentExtension.PropertyChanged += (sender, args) =>
-                    {
-                        NotifyOfPropertyChange(() => CanAddExtension);
-                    };
+                    CurrentExtension.PropertyChanged += CurrentExtensionChanged;
                 }
             }
+        }
+
+        private void CurrentExtensionChanged(object sender, PropertyChangedEventArgs args)
+        {
+            NotifyOfPropertyChange(() => CanAddExtension);
         }
 
         public ExtensionModel SelectedExtension
@@ -92,10 +99,10 @@ namespace NCollector.Wizard.ViewModels
         /// </summary>
         public void SetAllLastLevel()
         {
-            // Levels + 1 is one past the project's configured depth; with Levels = 3 every
-            // extension gets "3".
+            // The last level is the project's configured depth; with Levels = 3 every extension
+            // gets "3".
             foreach (ExtensionModel e in this.ProjectModel.Extensions)
-                e.LevelExpression = (this.ProjectModel.Levels + 1).ToString(CultureInfo.InvariantCulture);
+                e.LevelExpression = this.ProjectModel.Levels.ToString(CultureInfo.InvariantCulture);
         }
 
         public bool CanSetAllLastLevel
@@ -111,12 +118,18 @@ namespace NCollector.Wizard.ViewModels
 
             NotifyOfPropertyChange(() => RecentExtensions);
 
-            // A handler is added on every activation, so moving back and forth through the wizard
-            // stacks several handlers raising the same notification.
-            this.ProjectModel.Extensions.CollectionChanged += (sender, args) => { NotifyOfPropertyChange(() => ImageRestrictionVisibility); };
+            // The handler is taken off before it is added, so moving back and forth through the
+            // wizard keeps a single one.
+            this.ProjectModel.Extensions.CollectionChanged -= ExtensionsChanged;
+            this.ProjectModel.Extensions.CollectionChanged += ExtensionsChanged;
             NotifyOfPropertyChange(() => CanSetAllLastLevel);
 
             base.OnActivate();
+        }
+
+        private void ExtensionsChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            NotifyOfPropertyChange(() => ImageRestrictionVisibility);
         }
         
         public override string DownloadQueryValue
@@ -141,8 +154,12 @@ namespace NCollector.Wizard.ViewModels
         public void AddExtension()
         {
             // Name is trimmed first so the dot check below sees the first real character; " jpg"
-            // becomes ".jpg". An empty name after trimming is added as it stands.
+            // becomes ".jpg". A name of spaces alone is not added.
             this.CurrentExtension.Name = this.CurrentExtension.Name.Trim();
+            if (this.CurrentExtension.Name.Length == 0)
+            {
+                return;
+            }
 
             if (this.CurrentExtension.Name.Length > 0 && this.CurrentExtension.Name[0] != '.')
             {

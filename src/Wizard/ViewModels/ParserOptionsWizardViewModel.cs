@@ -173,14 +173,19 @@ namespace NCollector.Wizard.ViewModels
                 mainWindow.ShowOverlay();
                 if (_windowManager.ShowDialog(_htmlFilterWizardViewModel) ?? true)
                 {
+                    // A value with an apostrophe is quoted with double quotes, so the XPath stays
+                    // valid.
+                    var quote = (_htmlFilterWizardViewModel.Value ?? string.Empty).Contains("'") ? "\"" : "'";
                     switch (_htmlFilterWizardViewModel.FilterType)
                     {
                         // Any other FilterType leaves the XPath unchanged.
                         case HtmlFilterType.CssClass:
-                            CurrentHtmlFilter.XPath = ".//*[@class='" + _htmlFilterWizardViewModel.Value + "']";
+                            // The class is one word of the class attribute, so class="ad wide"
+                            // matches "ad" too.
+                            CurrentHtmlFilter.XPath = ".//*[contains(concat(' ', normalize-space(@class), ' '), " + quote + " " + _htmlFilterWizardViewModel.Value + " " + quote + ")]";
                             break;
                         case HtmlFilterType.Id:
-                            CurrentHtmlFilter.XPath = ".//*[@id='" + _htmlFilterWizardViewModel.Value + "']";
+                            CurrentHtmlFilter.XPath = ".//*[@id=" + quote + _htmlFilterWizardViewModel.Value + quote + "]";
                             break;
                     }
                 }
