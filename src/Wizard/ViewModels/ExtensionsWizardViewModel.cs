@@ -161,7 +161,7 @@ namespace NCollector.Wizard.ViewModels
                 return;
             }
 
-            if (this.CurrentExtension.Name.Length > 0 && this.CurrentExtension.Name[0] != '.')
+            if (this.CurrentExtension.Name[0] != '.')
             {
                 this.CurrentExtension.Name = "." + this.CurrentExtension.Name;
             }
