@@ -103,7 +103,7 @@ namespace NCollector.Model
                 if (columnName.Equals("Keyword", StringComparison.Ordinal) && !string.IsNullOrEmpty(Keyword))
                 {
                     try {
-                        var regex = new System.Text.RegularExpressions.Regex(Keyword);
+                        new System.Text.RegularExpressions.Regex(Keyword);
                     }
                     catch (ArgumentException ex) {
                         errorMessage = ex.Message;

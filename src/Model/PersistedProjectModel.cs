@@ -288,8 +288,7 @@ namespace NCollector.Model
                     }
                     else
                     {
-                        var fullPathToDocument = Path.Combine(Project.TargetFolder, doc.LocalRelativePath);
-                        fileModel.FullPath = fullPathToDocument;
+                        fileModel.FullPath = Path.Combine(Project.TargetFolder, doc.LocalRelativePath);
                     }
                 }
 
@@ -363,8 +362,7 @@ namespace NCollector.Model
                 {
                     for (var i = 0; i < _imageFiles.Count; i++)
                     {
-                        var imageModel = _imageFiles[i];
-                        observer.OnNext(imageModel);
+                        observer.OnNext(_imageFiles[i]);
                     }
                     observer.OnCompleted();
                 });

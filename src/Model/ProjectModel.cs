@@ -790,8 +790,7 @@ namespace NCollector.Model
                 {
                     // A single-line name is not shortened, so provider name plus phrase can pass
                     // 40 characters and then fail the name check.
-                    string name = SelectedProvider.ProviderName + "-" + _searchPhrase.Replace('+', ' ');
-                    Name = name;
+                    Name = SelectedProvider.ProviderName + "-" + _searchPhrase.Replace('+', ' ');
                 }
             }
         }
@@ -836,19 +835,19 @@ namespace NCollector.Model
             // it.
             if (projectSchema.IsSearch())
             {
-                var sb = string.Empty;
-                foreach (ProjectParameter parameter in projectSchema.GetParameters("[SEARCHQUERY]"))
+                var searchPhrase = string.Empty;
+                foreach (ProjectParameter parameter in projectSchema.GetParameters(SearchProvider.SearchQueryParameter))
                 {
-                    if (sb.Length > 0)
+                    if (searchPhrase.Length > 0)
                     {
-                        sb += Environment.NewLine + parameter.Value;
+                        searchPhrase += Environment.NewLine + parameter.Value;
                     }
                     else
                     {
-                        sb = sb + parameter.Value;
+                        searchPhrase = searchPhrase + parameter.Value;
                     }
                 }
-                model.SearchPhrase = sb;
+                model.SearchPhrase = searchPhrase;
                 // With no provider of the stored name, SelectedProvider stays null, and the name
                 // and extensions are then not derived from a provider.
                 model.SelectedProvider = SearchProviderManager.Instance.Providers.FirstOrDefault(provider => provider.ProviderName == projectSchema.ProviderName);
@@ -945,14 +944,14 @@ namespace NCollector.Model
             // stays empty.
             if (projectSchema.IsDomainRestricted())
             {
-                foreach (var projectUrl in projectSchema.DomainRestrictions)
+                foreach (var restriction in projectSchema.DomainRestrictions)
                 {
-                    var newUrl = new ProjectAllowedDomainModel();
-                    newUrl.UriExpression = projectUrl.UriExpression;
-                    newUrl.EnabledForEmbedded = projectUrl.EnabledForEmbedded;
-                    newUrl.IncludeExclude = projectUrl.IncludeExclude;
-                    newUrl.LevelExpression = projectUrl.Level.OriginalInput;
-                    model.DomainRestrictions.Add(newUrl);
+                    var restrictionModel = new ProjectAllowedDomainModel();
+                    restrictionModel.UriExpression = restriction.UriExpression;
+                    restrictionModel.EnabledForEmbedded = restriction.EnabledForEmbedded;
+                    restrictionModel.IncludeExclude = restriction.IncludeExclude;
+                    restrictionModel.LevelExpression = restriction.Level.OriginalInput;
+                    model.DomainRestrictions.Add(restrictionModel);
                 }
             }
             if (projectSchema.HasKeywords())
@@ -1113,11 +1112,11 @@ namespace NCollector.Model
             {
                 foreach (var restriction in model.DomainRestrictions)
                 {
-                    var urlModel = new DomainRestriction(restriction.UriExpression);
-                    urlModel.EnabledForEmbedded = restriction.EnabledForEmbedded;
-                    urlModel.IncludeExclude = restriction.IncludeExclude;
-                    urlModel.Level = LevelRange.Parse(restriction.LevelExpression);
-                    projectSchema.AddDomainRestriction(urlModel);
+                    var domainRestriction = new DomainRestriction(restriction.UriExpression);
+                    domainRestriction.EnabledForEmbedded = restriction.EnabledForEmbedded;
+                    domainRestriction.IncludeExclude = restriction.IncludeExclude;
+                    domainRestriction.Level = LevelRange.Parse(restriction.LevelExpression);
+                    projectSchema.AddDomainRestriction(domainRestriction);
                 }
             }
 
@@ -1130,7 +1129,7 @@ namespace NCollector.Model
                                                        StringSplitOptions.RemoveEmptyEntries);
                 foreach (var phrase in phrases)
                 {
-                    projectSchema.AddParameter("[SEARCHQUERY]", phrase);
+                    projectSchema.AddParameter(SearchProvider.SearchQueryParameter, phrase);
                 }
                 projectSchema.ProviderName = model.SelectedProvider.ProviderName;
                 // The provider gets the finished schema after the name and queries are set, so it
@@ -1166,9 +1165,9 @@ namespace NCollector.Model
                         LevelRange = LevelRange.Parse(filter.LevelExpression)
                     });
                 }
-                foreach (var f in model.HtmlFilters)
+                foreach (var filter in model.HtmlFilters)
                 {
-                    projectSchema.AddHtmlFilter(new HtmlFilter(f.XPath, f.LevelExpression, f.EnabledFor));
+                    projectSchema.AddHtmlFilter(new HtmlFilter(filter.XPath, filter.LevelExpression, filter.EnabledFor));
                 }
             }
 

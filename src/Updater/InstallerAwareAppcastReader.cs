@@ -32,8 +32,7 @@ namespace NCollector.Updater {
                 Version = xmlNode["appcast:version"].InnerText;
 
                 if (".exe".Equals(Path.GetExtension(fileUrl)) || ".msi".Equals(Path.GetExtension(fileUrl))) {
-                    var fileName = Path.GetFileName(fileUrl);
-                    fileUpdateTask.LocalPath = fileName;
+                    fileUpdateTask.LocalPath = Path.GetFileName(fileUrl);
 
                     var applicationVersionCondition = new ApplicationVersionCondition(GetType().Assembly.GetName().Version.ToString());
                     applicationVersionCondition.Attributes.Add("version", Version);

@@ -121,7 +121,7 @@ namespace NCollector.ViewModels
         {
             // The model is set before the index moves, so AllImages[FileIndex + 1] must exist;
             // callers check CanGoNext first, as HandleShortcut does.
-            CurrentImageModel = (ImageFileModel)AllImages[FileIndex + 1];
+            CurrentImageModel = AllImages[FileIndex + 1];
             FileIndex++;
         }
 
@@ -136,7 +136,7 @@ namespace NCollector.ViewModels
         {
             // Same ordering as GoNext: read the neighbour at FileIndex - 1 before decrementing,
             // valid only when CanGoPrevious holds.
-            CurrentImageModel = (ImageFileModel)AllImages[FileIndex - 1];
+            CurrentImageModel = AllImages[FileIndex - 1];
             FileIndex--;
         }
 

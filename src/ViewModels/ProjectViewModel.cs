@@ -1,5 +1,6 @@
 using Awesomium.Windows.Controls;
 using Garsalix.Net.NCollector.ConfigurationRepository;
+using Garsalix.Net.NCollector.Core.Spider;
 using Garsalix.Utils;
 using Garsalix.Utils.Interfaces;
 using Garsalix.Wpf.BehaviorsTriggersAndConverters;
@@ -570,7 +571,7 @@ namespace NCollector.ViewModels
 					// null, which hides it through FavoriteIconExist.
 					if (string.IsNullOrEmpty(favoriteIconFile) || !File.Exists(favoriteIconFile))
 					{
-						favoriteIconFile = Path.Combine(_project.TargetFolder, @"favicon.ico");
+						favoriteIconFile = Path.Combine(_project.TargetFolder, WebripperSpider.FavouriteIconFileName);
 					}
 					else
 					{
@@ -1015,8 +1016,7 @@ namespace NCollector.ViewModels
 			// also takes items out of _selectedFiles and changing it during that loop would throw.
 			for (int i = deletedLinks.Count - 1; i >= 0; i--)
 			{
-				var item = deletedLinks[i];
-				Remove(item);
+				Remove(deletedLinks[i]);
 			}
 		}
 

@@ -2,8 +2,8 @@ namespace NCollector.ViewModels.Messages {
     public class RefreshProjectsMessage {
         public string ProjectFileToSelect { get; set; }
 
-        public RefreshProjectsMessage(string projectFolderToSelect) {
-            ProjectFileToSelect = projectFolderToSelect;
+        public RefreshProjectsMessage(string projectFileToSelect) {
+            ProjectFileToSelect = projectFileToSelect;
         }
     }
 }

@@ -347,10 +347,10 @@ namespace NCollector.Wizard.ViewModels
                         }
                     }
 
-                    var tmp = sb.ToString();
-                    if (!string.IsNullOrEmpty(tmp))
+                    var validationErrors = sb.ToString();
+                    if (!string.IsNullOrEmpty(validationErrors))
                     {
-                        _windowManager.ShowMetroMessageBox("Validation errors during import:\r\n" + tmp);
+                        _windowManager.ShowMetroMessageBox("Validation errors during import:\r\n" + validationErrors);
                     }
                 }
             }
@@ -454,8 +454,7 @@ namespace NCollector.Wizard.ViewModels
 
             if (!UrlUtil.IsValidUrl(newUrl))
             {
-                string tmp = String.Format("The address '{0}' is not valid.", newUrl);
-                _windowManager.ShowMetroMessageBox(tmp, "Error parsing address", MessageBoxButton.OK);
+                _windowManager.ShowMetroMessageBox(String.Format("The address '{0}' is not valid.", newUrl), "Error parsing address", MessageBoxButton.OK);
                 return;
             }
 
