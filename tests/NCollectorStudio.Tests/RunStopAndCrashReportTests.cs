@@ -28,13 +28,13 @@ namespace NCollectorStudio.Tests
     /// The console runner, the stop dialog and crash reports.
     /// </summary>
     [Collection("WebripperConfiguration")]
-    public class RunAndUpdateTests : IDisposable
+    public class RunStopAndCrashReportTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "RunAndUpdateTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string _name = "RunAndUpdateTests " + Guid.NewGuid().ToString("N");
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "RunStopAndCrashReportTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _name = "RunStopAndCrashReportTests " + Guid.NewGuid().ToString("N");
         private readonly TestSite _site = new TestSite();
 
-        public RunAndUpdateTests()
+        public RunStopAndCrashReportTests()
         {
             Directory.CreateDirectory(_folder);
             _site.Add("/index.html", "text/html", "<html><body><a href='a.html'>a</a><img src='logo.png'></body></html>");
